@@ -234,9 +234,7 @@ namespace SerialDeviceLink
         public static void ClosePort()
         {
             GetSerialPort().Close();
-            // Closing leaves ConnectionState at StateOpened, so IsStateOpened stays true after
-            // close; use IsPortOpen to test the port itself.
-            ConnectionState = StateOpened;
+            ConnectionState = 0;
         }
         /// <summary>
         /// Returns null on any failure, including a timeout, so callers must check for null before
