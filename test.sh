@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 ./build.sh
 stubs/device.sh start
 trap 'stubs/device.sh stop' EXIT
-runner=$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 display=""
 [ -n "${DISPLAY:-}" ] || display="xvfb-run -a"
 LD_PRELOAD="$PWD/stubs/bin/ptyserial.so" $display mono "$runner" tests/bin/Debug/net48/ehPtSetting.Tests.dll
