@@ -1,5 +1,5 @@
 using System.Linq;
-using H84xeytSHVf5GsSVqT;
+using DeviceConfig;
 using Xunit;
 
 namespace ehPtSetting.Tests

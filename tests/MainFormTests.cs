@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using App.Settings2;
-using H84xeytSHVf5GsSVqT;
+using DeviceConfig;
 using SerialDeviceLink;
 using UiThreadControls;
 using Xunit;

@@ -2,7 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Linq;
 using App.Settings2;
-using H84xeytSHVf5GsSVqT;
+using DeviceConfig;
 using SerialDeviceLink;
 using Xunit;
 

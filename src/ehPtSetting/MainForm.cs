@@ -5,7 +5,7 @@ using System.IO.Ports;
 using System.Threading;
 using System.Windows.Forms;
 using App.Settings2;
-using H84xeytSHVf5GsSVqT;
+using DeviceConfig;
 using SerialDeviceLink;
 using UiThreadControls;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace H84xeytSHVf5GsSVqT
+namespace DeviceConfig
 {
     class Config : ICloneable
     {
