@@ -240,87 +240,87 @@ namespace DeviceConfig
         /// entry matters, because it presumably matches the value shown for it.
         /// </summary>
         public static readonly string[] PrefixNames = new string[2] {
-            StringTable.StringResources.ahmwRWTwoe(30),
-            StringTable.StringResources.ahmwRWTwoe(58)
+            StringTable.StringResources.GetString(30),
+            StringTable.StringResources.GetString(58)
         };
         public static readonly string[] RegisterNames = new string[16] {
-            StringTable.StringResources.ahmwRWTwoe(74),
-            StringTable.StringResources.ahmwRWTwoe(84),
-            StringTable.StringResources.ahmwRWTwoe(96),
-            StringTable.StringResources.ahmwRWTwoe(108),
-            StringTable.StringResources.ahmwRWTwoe(120),
-            StringTable.StringResources.ahmwRWTwoe(132),
-            StringTable.StringResources.ahmwRWTwoe(146),
-            StringTable.StringResources.ahmwRWTwoe(160),
-            StringTable.StringResources.ahmwRWTwoe(174),
-            StringTable.StringResources.ahmwRWTwoe(188),
-            StringTable.StringResources.ahmwRWTwoe(202),
-            StringTable.StringResources.ahmwRWTwoe(216),
-            StringTable.StringResources.ahmwRWTwoe(230),
-            StringTable.StringResources.ahmwRWTwoe(246),
-            StringTable.StringResources.ahmwRWTwoe(262),
-            StringTable.StringResources.ahmwRWTwoe(278)
+            StringTable.StringResources.GetString(74),
+            StringTable.StringResources.GetString(84),
+            StringTable.StringResources.GetString(96),
+            StringTable.StringResources.GetString(108),
+            StringTable.StringResources.GetString(120),
+            StringTable.StringResources.GetString(132),
+            StringTable.StringResources.GetString(146),
+            StringTable.StringResources.GetString(160),
+            StringTable.StringResources.GetString(174),
+            StringTable.StringResources.GetString(188),
+            StringTable.StringResources.GetString(202),
+            StringTable.StringResources.GetString(216),
+            StringTable.StringResources.GetString(230),
+            StringTable.StringResources.GetString(246),
+            StringTable.StringResources.GetString(262),
+            StringTable.StringResources.GetString(278)
         };
         public static readonly string[] ModeNames = new string[4] {
-            StringTable.StringResources.ahmwRWTwoe(294),
-            StringTable.StringResources.ahmwRWTwoe(304),
-            StringTable.StringResources.ahmwRWTwoe(314),
-            StringTable.StringResources.ahmwRWTwoe(324)
+            StringTable.StringResources.GetString(294),
+            StringTable.StringResources.GetString(304),
+            StringTable.StringResources.GetString(314),
+            StringTable.StringResources.GetString(324)
         };
 
         public static readonly string[] ChannelNames = new string[6] {
-            StringTable.StringResources.ahmwRWTwoe(334),
-            StringTable.StringResources.ahmwRWTwoe(344),
-            StringTable.StringResources.ahmwRWTwoe(356),
-            StringTable.StringResources.ahmwRWTwoe(368),
-            StringTable.StringResources.ahmwRWTwoe(382),
-            StringTable.StringResources.ahmwRWTwoe(396)
+            StringTable.StringResources.GetString(334),
+            StringTable.StringResources.GetString(344),
+            StringTable.StringResources.GetString(356),
+            StringTable.StringResources.GetString(368),
+            StringTable.StringResources.GetString(382),
+            StringTable.StringResources.GetString(396)
         };
         public static readonly string[] ErrorNames = new string[8] {
-            StringTable.StringResources.ahmwRWTwoe(410),
-            StringTable.StringResources.ahmwRWTwoe(434),
-            StringTable.StringResources.ahmwRWTwoe(458),
-            StringTable.StringResources.ahmwRWTwoe(480),
-            StringTable.StringResources.ahmwRWTwoe(498),
-            StringTable.StringResources.ahmwRWTwoe(522),
-            StringTable.StringResources.ahmwRWTwoe(546),
-            StringTable.StringResources.ahmwRWTwoe(568)
+            StringTable.StringResources.GetString(410),
+            StringTable.StringResources.GetString(434),
+            StringTable.StringResources.GetString(458),
+            StringTable.StringResources.GetString(480),
+            StringTable.StringResources.GetString(498),
+            StringTable.StringResources.GetString(522),
+            StringTable.StringResources.GetString(546),
+            StringTable.StringResources.GetString(568)
         };
         public static readonly string[] UnitNames = new string[3] {
-            StringTable.StringResources.ahmwRWTwoe(586),
-            StringTable.StringResources.ahmwRWTwoe(598),
-            StringTable.StringResources.ahmwRWTwoe(610)
+            StringTable.StringResources.GetString(586),
+            StringTable.StringResources.GetString(598),
+            StringTable.StringResources.GetString(610)
         };
         public static readonly string[] ToggleNames = new string[2] {
-            StringTable.StringResources.ahmwRWTwoe(622),
-            StringTable.StringResources.ahmwRWTwoe(630)
+            StringTable.StringResources.GetString(622),
+            StringTable.StringResources.GetString(630)
         };
         /// <summary>
         /// This array holds the same two labels as ToggleNames, in the same order.
         /// </summary>
         public static readonly string[] AltToggleNames = new string[2] {
-            StringTable.StringResources.ahmwRWTwoe(622),
-            StringTable.StringResources.ahmwRWTwoe(630)
+            StringTable.StringResources.GetString(622),
+            StringTable.StringResources.GetString(630)
         };
         public static readonly string[] ExtraToggleNames = new string[2] {
-            StringTable.StringResources.ahmwRWTwoe(622),
-            StringTable.StringResources.ahmwRWTwoe(630)
+            StringTable.StringResources.GetString(622),
+            StringTable.StringResources.GetString(630)
         };
         public static readonly string[] SpareToggleNames = new string[2] {
-            StringTable.StringResources.ahmwRWTwoe(622),
-            StringTable.StringResources.ahmwRWTwoe(630)
+            StringTable.StringResources.GetString(622),
+            StringTable.StringResources.GetString(630)
         };
         /// <summary>
         /// The first entry reuses the same label as the first entry of ChannelNames.
         /// </summary>
         public static readonly string[] SwitchNames = new string[2] {
-            StringTable.StringResources.ahmwRWTwoe(334),
-            StringTable.StringResources.ahmwRWTwoe(638)
+            StringTable.StringResources.GetString(334),
+            StringTable.StringResources.GetString(638)
         };
 
         public static readonly string[] SuffixNames = new string[2] {
-            StringTable.StringResources.ahmwRWTwoe(646),
-            StringTable.StringResources.ahmwRWTwoe(660)
+            StringTable.StringResources.GetString(646),
+            StringTable.StringResources.GetString(660)
         };
 
         /// <summary>

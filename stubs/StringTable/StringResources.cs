@@ -5,7 +5,7 @@ namespace StringTable
 {
     class StringResources
     {
-        public static string ahmwRWTwoe(int key)
+        public static string GetString(int key)
         {
             return "#" + key;
         }
