@@ -62,8 +62,8 @@ namespace SerialDeviceLink
             if (modbusMaster == null)
             {
                 modbusMaster = ModbusSerialMaster.CreateRtu(GetSerialPort());
-                modbusMaster.Transport.ReadTimeout = 100;
-                modbusMaster.Transport.WriteTimeout = 100;
+                modbusMaster.Transport.ReadTimeout = DefaultTimeoutMs;
+                modbusMaster.Transport.WriteTimeout = DefaultTimeoutMs;
                 // With zero retries a missed reply fails at once, so callers see a null or false
                 // result after one timeout.
                 modbusMaster.Transport.Retries = 0;  //don't have to do retries
@@ -72,18 +72,18 @@ namespace SerialDeviceLink
             return modbusMaster;
         }
         //********静态方法********//
-        public static void SetTimeout(int area)
+        public static void SetTimeout(int milliseconds)
         {
             try
             {
                 // Both timeouts are set to the same value and only written when it differs.
-                if (GetModbusMaster().Transport.ReadTimeout != area)
+                if (GetModbusMaster().Transport.ReadTimeout != milliseconds)
                 {
-                    GetModbusMaster().Transport.ReadTimeout = area;
+                    GetModbusMaster().Transport.ReadTimeout = milliseconds;
                 }
-                if (GetModbusMaster().Transport.WriteTimeout != area)
+                if (GetModbusMaster().Transport.WriteTimeout != milliseconds)
                 {
-                    GetModbusMaster().Transport.WriteTimeout = area;
+                    GetModbusMaster().Transport.WriteTimeout = milliseconds;
                 }
             }
             catch
