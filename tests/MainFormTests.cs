@@ -46,7 +46,7 @@ namespace ehPtSetting.Tests
                     Click(ui, form.writeButton);
                     Assert.Equal("Write OK", ThreadSafeControlAccess.GetControlText(form.statusLabel));
 
-                    ushort[] device = ModbusPortManager.ReadHoldingRegisters2(0, Config.BlockWordCount);
+                    ushort[] device = ModbusPortManager.ReadHoldingRegisters(0, Config.BlockWordCount);
                     Assert.Equal(7, device[0]);
                     Assert.Equal(new ushort[] { 0x0001, 0x86A0 }, device.Skip(8).Take(2));
                     Assert.Equal(33, device[21]);

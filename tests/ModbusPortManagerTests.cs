@@ -54,15 +54,15 @@ namespace ehPtSetting.Tests
             ushort[] words = Enumerable.Range(0, Config.BlockWordCount).Select(i => (ushort)(1000 + i)).ToArray();
 
             Assert.True(ModbusPortManager.WriteHoldingRegisters(0, words));
-            ushort[] read = ModbusPortManager.ReadHoldingRegisters2(0, Config.BlockWordCount);
+            ushort[] read = ModbusPortManager.ReadHoldingRegisters(0, Config.BlockWordCount);
 
             Assert.Equal(words, read);
             Config config = new Config();
             config.LoadFromWords(read);
             Assert.Equal(1003, config.GetPitchA());
-            Assert.Equal(new ushort[] { 5, 6, 7 }, ModbusPortManager.ReadInputRegisters2(5, 3));
+            Assert.Equal(new ushort[] { 5, 6, 7 }, ModbusPortManager.ReadInputRegisters(5, 3));
             Assert.True(ModbusPortManager.WriteRegistersToAddress(1, 90, new ushort[] { 42, 43 }));
-            Assert.Equal(new ushort[] { 42, 43 }, ModbusPortManager.ReadHoldingRegisters2(90, 2));
+            Assert.Equal(new ushort[] { 42, 43 }, ModbusPortManager.ReadHoldingRegisters(90, 2));
         }
 
         [Fact]
@@ -70,11 +70,11 @@ namespace ehPtSetting.Tests
         {
             Assert.True(ModbusPortManager.OpenPort());
             // Registers past the device's 100 draw an exception reply.
-            Assert.Null(ModbusPortManager.ReadHoldingRegisters2(95, 10));
+            Assert.Null(ModbusPortManager.ReadHoldingRegisters(95, 10));
             SettingsAccess.Addr = 9;
 
-            Assert.Null(ModbusPortManager.ReadHoldingRegisters2(0, 4));
-            Assert.Null(ModbusPortManager.ReadInputRegisters2(0, 4));
+            Assert.Null(ModbusPortManager.ReadHoldingRegisters(0, 4));
+            Assert.Null(ModbusPortManager.ReadInputRegisters(0, 4));
             Assert.False(ModbusPortManager.WriteHoldingRegisters(0, new ushort[] { 1 }));
         }
 
@@ -90,7 +90,7 @@ namespace ehPtSetting.Tests
 
             Assert.Equal(38400, ModbusPortManager.GetSerialPort().BaudRate);
             Assert.Equal(Parity.Even, ModbusPortManager.GetSerialPort().Parity);
-            Assert.Equal(new ushort[] { 1, 2 }, ModbusPortManager.ReadInputRegisters2(1, 2));
+            Assert.Equal(new ushort[] { 1, 2 }, ModbusPortManager.ReadInputRegisters(1, 2));
             Assert.True(ModbusPortManager.TryReopenConfigured());
             Assert.Equal(9600, ModbusPortManager.GetSerialPort().BaudRate);
             Assert.Equal(Parity.None, ModbusPortManager.GetSerialPort().Parity);

@@ -240,7 +240,7 @@ namespace SerialDeviceLink
         /// Returns null on any failure, including a timeout, so callers must check for null before
         /// use.
         /// </summary>
-        public static ushort[] ReadInputRegisters2(ushort startAddress, ushort count)
+        public static ushort[] ReadInputRegisters(ushort startAddress, ushort count)
         {
             try
             {
@@ -262,7 +262,7 @@ namespace SerialDeviceLink
             return null;
         }
 
-        public static ushort[] ReadHoldingRegisters2(ushort startAddress, ushort count)
+        public static ushort[] ReadHoldingRegisters(ushort startAddress, ushort count)
         {
             try
             {

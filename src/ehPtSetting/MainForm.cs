@@ -198,7 +198,7 @@ namespace ehPtSetting
 
         private void ReadParameters()
         {
-            ushort[] words = ModbusPortManager.ReadHoldingRegisters2(0, Config.BlockWordCount);
+            ushort[] words = ModbusPortManager.ReadHoldingRegisters(0, Config.BlockWordCount);
             if (words == null)
             {
                 ShowStatus("Read failed", Color.Red);
