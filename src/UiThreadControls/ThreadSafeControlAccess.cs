@@ -70,9 +70,9 @@ namespace UiThreadControls
             {
                 if (control.InvokeRequired)
                 {
-                    Action<Color> actionDelegate = (txt) =>
+                    Action<Color> actionDelegate = (value) =>
                     {
-                        control.ForeColor = txt;
+                        control.ForeColor = value;
                     };
                     control.Invoke(actionDelegate, new object[] { color });
                 }
@@ -92,9 +92,9 @@ namespace UiThreadControls
             {
                 if (comboBox.InvokeRequired)
                 {
-                    Action<int> actionDelegate = (txt) =>
+                    Action<int> actionDelegate = (value) =>
                     {
-                        comboBox.SelectedIndex = txt;
+                        comboBox.SelectedIndex = value;
                     };
                     comboBox.Invoke(actionDelegate, new object[] { index });
                 }
@@ -212,9 +212,9 @@ namespace UiThreadControls
             {
                 if (control.InvokeRequired)
                 {
-                    Action<Boolean> actionDelegate = (txt) =>
+                    Action<Boolean> actionDelegate = (value) =>
                     {
-                        control.Visible = txt;
+                        control.Visible = value;
                     };
                     control.Invoke(actionDelegate, new object[] { visible });
                 }
@@ -234,9 +234,9 @@ namespace UiThreadControls
             {
                 if (control.InvokeRequired)
                 {
-                    Action<Boolean> actionDelegate = (txt) =>
+                    Action<Boolean> actionDelegate = (value) =>
                     {
-                        control.Enabled = txt;
+                        control.Enabled = value;
                     };
                     control.Invoke(actionDelegate, new object[] { enabled });
                 }
@@ -256,9 +256,9 @@ namespace UiThreadControls
             {
                 if (checkBox.InvokeRequired)
                 {
-                    Action<Boolean> actionDelegate = (txt) =>
+                    Action<Boolean> actionDelegate = (value) =>
                     {
-                        checkBox.Checked = txt;
+                        checkBox.Checked = value;
                     };
                     checkBox.Invoke(actionDelegate, new object[] { isChecked });
                 }
